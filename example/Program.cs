@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Torritix.Client.Framework;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.Client.Framework.Interfaces.AgentEvents;
@@ -13,13 +12,9 @@ namespace Example
     /// <summary>Does the agent's part: loads the Startup Plugin beside a receiving plugin and raises the agent's events.</summary>
     public static class Program
     {
-        private const string UserLogonEventId = "{13715602-6BA0-4FB0-B71C-5BC5318DCB92}";
-        private const string SessionChangeEventId = "{B1F1608F-D309-4190-BDC0-80EBF85FD4BD}";
-
         public static void Main(string[] args)
         {
-            var dataDirectory = args.Length > 0 ? args[0] : "./data";
-            var agent = new Agent(dataDirectory, @"SOFTWARE\Torritix\Remediation", Console.Out);
+            var agent = new Agent(args.Length > 0 ? args[0] : "./data", @"SOFTWARE\Torritix\Remediation", Console.Out);
             agent.AddPlugin(new ReceivingPlugin());
             var plugin = new StartupPlugin(agent);
             agent.AddPlugin(plugin);
@@ -30,30 +25,30 @@ namespace Example
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "stop")
             {
-                var words = line.Trim().Split(new[] { ' ' }, 2);
-                var argument = words.Length > 1 ? words[1].Trim() : "";
-                int number;
-                if (words[0] == "logon" && argument.Contains(@"\"))
+                var words = line.Trim().Split(' ');
+                var argument = words.Length == 2 ? words[1] : "";
+                var user = argument.Split('\\');
+                var isNumber = int.TryParse(argument, out var number);
+                if (words[0] == "logon" && user.Length == 2)
                 {
-                    var user = argument.Split('\\');
-                    agent.RaiseEvent(UserLogonEventId, new UserLogonEventArgs { EventName = "UserLogon", Domain = user[0], UserName = user[1] });
+                    agent.RaiseEvent("{13715602-6BA0-4FB0-B71C-5BC5318DCB92}", new UserLogonEventArgs { EventName = "UserLogon", Domain = user[0], UserName = user[1] });
                 }
-                else if ((words[0] == "connect" || words[0] == "disconnect") && int.TryParse(argument, out number))
+                else if ((words[0] == "connect" || words[0] == "disconnect") && isNumber)
                 {
                     var reason = words[0] == "connect" ? SessionChangeEventType.RemoteConnect : SessionChangeEventType.RemoteDisconnect;
-                    agent.RaiseEvent(SessionChangeEventId, new SessionChangeEventArgs { EventName = "SessionChange", Description = new SessionChangeDescription { SessionId = number, Reason = reason } });
+                    agent.RaiseEvent("{B1F1608F-D309-4190-BDC0-80EBF85FD4BD}", new SessionChangeEventArgs { EventName = "SessionChange", Description = new SessionChangeDescription { SessionId = number, Reason = reason } });
                 }
-                else if (words[0] == "monitor" && int.TryParse(argument, out number))
+                else if (words[0] == "monitor" && isNumber)
                 {
                     PowerEventTrigger.Raise(NativeMethods.PBT_POWERSETTINGCHANGE, number);
                 }
-                else if (words[0] == "power" && int.TryParse(argument, out number))
+                else if (words[0] == "power" && isNumber)
                 {
                     PowerEventTrigger.Raise(number, 0);
                 }
                 else
                 {
-                    Console.WriteLine(@"Commands: logon DOMAIN\user | connect N | disconnect N | monitor D (0 off, 1 on) | power T (PBT code) | stop");
+                    Console.WriteLine(@"Commands: logon DOMAIN\user, connect N, disconnect N, monitor D (0 off, 1 on), power T (PBT code), stop");
                 }
             }
 

@@ -7,18 +7,11 @@ using Torritix.Remediation.SQLiteWrapper.Interfaces;
 
 namespace Torritix.Remediation.Agent.Common.Utilities
 {
-    /// <summary>
-    /// Keeps a backup of folder/dbName.sqlite beside it, as dbName_backup.sqlite, and puts it back in
-    /// place of a corrupted database.
-    /// </summary>
+    /// <summary>Keeps folder/dbName.sqlite backed up beside it as dbName_backup.sqlite, and restores it from there.</summary>
     public class BackupAndRecovery : IBackupAndRecovery
     {
-        private static readonly TimeSpan BackupInterval = TimeSpan.FromDays(1);
         private readonly string _folder;
-        private readonly string _backupName;
-        private readonly string _databasePath;
-        private readonly string _backupPath;
-        private readonly string _corruptedPath;
+        private readonly string _dbName;
         private readonly string _ownerName;
         private readonly ILog _log;
         private readonly ISQLiteDbMgrFactory _dbMgrFactory;
@@ -28,10 +21,7 @@ namespace Torritix.Remediation.Agent.Common.Utilities
         public BackupAndRecovery(string folder, string dbName, string ownerName, ILog log, ISQLiteDbMgrFactory dbMgrFactory, ITimerFactory timerFactory)
         {
             _folder = folder;
-            _backupName = dbName + "_backup";
-            _databasePath = Path.Combine(folder, dbName + ".sqlite");
-            _backupPath = Path.Combine(folder, _backupName + ".sqlite");
-            _corruptedPath = Path.Combine(folder, dbName + "_corrupted.sqlite");
+            _dbName = dbName;
             _ownerName = ownerName;
             _log = log;
             _dbMgrFactory = dbMgrFactory;
@@ -41,25 +31,25 @@ namespace Torritix.Remediation.Agent.Common.Utilities
         public void InitBackup()
         {
             Backup(null);
-            _backupTimer = _timerFactory.CreateTimer(Backup, BackupInterval, BackupInterval);
+            _backupTimer = _timerFactory.CreateTimer(Backup, TimeSpan.FromDays(1), TimeSpan.FromDays(1));
         }
 
         public bool RecoverDatabase()
         {
-            if (File.Exists(_databasePath))
+            if (File.Exists(DbPath(_dbName)))
             {
-                File.Delete(_corruptedPath);
-                File.Move(_databasePath, _corruptedPath);
-                _log.Info($"RecoverDatabase - {_ownerName}: moved the corrupted database to {_corruptedPath}");
+                File.Delete(DbPath(_dbName + "_corrupted"));
+                File.Move(DbPath(_dbName), DbPath(_dbName + "_corrupted"));
+                _log.Info($"RecoverDatabase - {_ownerName}: moved the corrupted database aside");
             }
 
-            if (!File.Exists(_backupPath))
+            if (!File.Exists(DbPath(_dbName + "_backup")))
             {
                 _log.Warning($"RecoverDatabase - {_ownerName}: no backup to recover from");
                 return false;
             }
 
-            var backup = _dbMgrFactory.CreateInstance(_folder, _backupName);
+            var backup = _dbMgrFactory.CreateInstance(_folder, _dbName + "_backup");
             var backupIsSound = backup.IntegrityCheck();
             backup.CloseDb();
             if (!backupIsSound)
@@ -68,8 +58,8 @@ namespace Torritix.Remediation.Agent.Common.Utilities
                 return false;
             }
 
-            File.Copy(_backupPath, _databasePath, true);
-            _log.Info($"RecoverDatabase - {_ownerName}: restored the database from {_backupPath}");
+            File.Copy(DbPath(_dbName + "_backup"), DbPath(_dbName), true);
+            _log.Info($"RecoverDatabase - {_ownerName}: restored the database from its backup");
             return true;
         }
 
@@ -77,13 +67,19 @@ namespace Torritix.Remediation.Agent.Common.Utilities
         {
             try
             {
-                File.Copy(_databasePath, _backupPath, true);
-                _log.Trace($"Backup - {_ownerName}: backed up the database to {_backupPath}");
+                File.Copy(DbPath(_dbName), DbPath(_dbName + "_backup"), true);
+                _log.Trace($"Backup - {_ownerName}: backed up the database");
             }
             catch (IOException exception)
             {
+                // Caught, because an exception on the timer's thread would end the agent.
                 _log.Error($"Backup - {_ownerName}: {exception.Message}");
             }
+        }
+
+        private string DbPath(string name)
+        {
+            return Path.Combine(_folder, name + ".sqlite");
         }
     }
 }

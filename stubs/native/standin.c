@@ -1,9 +1,8 @@
 /*
- * Stand-in for Windows' powrprof.dll and wtsapi32.dll, which these machines lack. It is built into
- * libpowrprof.so and libwtsapi32.so, which Mono loads for DllImport("powrprof.dll") and
- * DllImport("wtsapi32.dll"). It keeps one registration of each kind of power notification, lists
- * the logged-in users from utmp as sessions, and has one function of its own,
- * StandInRaisePowerEvent, that does what Windows does on a power event.
+ * Stand-in for Windows' powrprof.dll and wtsapi32.dll, built into libpowrprof.so and libwtsapi32.so
+ * for Mono's DllImport. It keeps one registration of each kind of power notification, lists the
+ * logged-in users from utmp as sessions, and its own StandInRaisePowerEvent does what Windows does
+ * on a power event.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -11,102 +10,81 @@
 #include <string.h>
 #include <utmpx.h>
 
-#define ERROR_SUCCESS 0
 #define ERROR_INVALID_HANDLE 6
 #define ERROR_INVALID_PARAMETER 87
 #define DEVICE_NOTIFY_CALLBACK 2
 #define PBT_POWERSETTINGCHANGE 0x8013
-
-typedef uint32_t (*device_notify_callback)(void *context, uint32_t type, void *setting);
+#define NAME_LENGTH 32
 
 typedef struct
 {
-    device_notify_callback callback;
+    uint32_t (*callback)(void *context, uint32_t type, void *setting);
     void *context;
-} device_notify_subscribe_parameters;
-
-typedef struct
-{
-    unsigned char power_setting[16];
-    uint32_t data_length;
-    uint32_t data;
-} powerbroadcast_setting;
+} recipient_t;
 
 typedef struct
 {
     uintptr_t handle;
-    device_notify_subscribe_parameters recipient;
-} registration;
+    recipient_t recipient;
+} registration_t;
 
-static registration suspend_resume;
-static registration power_setting;
-static unsigned char power_setting_guid[16];
+static registration_t suspend_resume, power_setting;
+static unsigned char setting_guid[16];
 static uintptr_t next_handle = 1;
 
-static uint32_t register_recipient(registration *slot, uint32_t flags, void *recipient, void **handle)
+static uint32_t subscribe(registration_t *slot, uint32_t flags, recipient_t *recipient, void **handle)
 {
     if (flags != DEVICE_NOTIFY_CALLBACK || recipient == NULL || handle == NULL)
     {
         return ERROR_INVALID_PARAMETER;
     }
-
-    slot->recipient = *(device_notify_subscribe_parameters *)recipient;
+    slot->recipient = *recipient;
     slot->handle = next_handle++;
     *handle = (void *)slot->handle;
-    return ERROR_SUCCESS;
+    return 0;
 }
 
-static uint32_t unregister_recipient(registration *slot, void *handle)
+static uint32_t unsubscribe(registration_t *slot, void *handle)
 {
     if (slot->handle == 0 || (uintptr_t)handle != slot->handle)
     {
         return ERROR_INVALID_HANDLE;
     }
-
     slot->handle = 0;
-    return ERROR_SUCCESS;
+    return 0;
 }
 
-uint32_t PowerRegisterSuspendResumeNotification(uint32_t flags, void *recipient, void **handle)
+uint32_t PowerRegisterSuspendResumeNotification(uint32_t flags, recipient_t *recipient, void **handle)
 {
-    return register_recipient(&suspend_resume, flags, recipient, handle);
+    return subscribe(&suspend_resume, flags, recipient, handle);
 }
 
 uint32_t PowerUnregisterSuspendResumeNotification(void *handle)
 {
-    return unregister_recipient(&suspend_resume, handle);
+    return unsubscribe(&suspend_resume, handle);
 }
 
-uint32_t PowerSettingRegisterNotification(const unsigned char *setting_guid, uint32_t flags, void *recipient, void **handle)
+uint32_t PowerSettingRegisterNotification(const unsigned char *guid, uint32_t flags, recipient_t *recipient, void **handle)
 {
-    if (setting_guid == NULL)
-    {
-        return ERROR_INVALID_PARAMETER;
-    }
-
-    memcpy(power_setting_guid, setting_guid, sizeof power_setting_guid);
-    return register_recipient(&power_setting, flags, recipient, handle);
+    memcpy(setting_guid, guid, sizeof setting_guid);
+    return subscribe(&power_setting, flags, recipient, handle);
 }
 
 uint32_t PowerSettingUnregisterNotification(void *handle)
 {
-    return unregister_recipient(&power_setting, handle);
+    return unsubscribe(&power_setting, handle);
 }
 
 void StandInRaisePowerEvent(uint32_t type, uint32_t data)
 {
-    if (type == PBT_POWERSETTINGCHANGE)
+    if (type == PBT_POWERSETTINGCHANGE && power_setting.handle != 0)
     {
-        if (power_setting.handle != 0)
-        {
-            powerbroadcast_setting setting;
-            memcpy(setting.power_setting, power_setting_guid, sizeof setting.power_setting);
-            setting.data_length = sizeof setting.data;
-            setting.data = data;
-            power_setting.recipient.callback(power_setting.recipient.context, type, &setting);
-        }
+        /* POWERBROADCAST_SETTING: the setting's GUID, DataLength, then Data (a DWORD here). */
+        struct { unsigned char guid[16]; uint32_t length; uint32_t data; } setting = { { 0 }, sizeof data, data };
+        memcpy(setting.guid, setting_guid, sizeof setting.guid);
+        power_setting.recipient.callback(power_setting.recipient.context, type, &setting);
     }
-    else if (suspend_resume.handle != 0)
+    else if (type != PBT_POWERSETTINGCHANGE && suspend_resume.handle != 0)
     {
         suspend_resume.recipient.callback(suspend_resume.recipient.context, type, NULL);
     }
@@ -118,16 +96,13 @@ typedef struct
     uint32_t session_id;
     uint16_t *win_station_name;
     int32_t state;
-} wts_session_info;
+} session_t;
 
-#define STATION_NAME_LENGTH 32
-
-/* Lists one active session a logged-in user: RDP-Tcp#N for a login from a remote host, else
- * Console. The names stand in the same block as the records, so WTSFreeMemory frees both. */
-int WTSEnumerateSessionsW(void *server, uint32_t reserved, uint32_t version, wts_session_info **sessions, uint32_t *count)
+/* One active session a logged-in user: RDP-Tcp#N for a login from a remote host, else Console. The
+ * names follow the records in one block, which WTSFreeMemory frees. */
+int WTSEnumerateSessionsW(void *server, uint32_t reserved, uint32_t version, session_t **sessions, uint32_t *count)
 {
-    size_t users = 0;
-    size_t used = 0;
+    size_t users = 0, used = 0;
     struct utmpx *entry;
 
     setutxent();
@@ -135,40 +110,27 @@ int WTSEnumerateSessionsW(void *server, uint32_t reserved, uint32_t version, wts
     {
         users += entry->ut_type == USER_PROCESS;
     }
-
-    wts_session_info *list = malloc(users * (sizeof *list + STATION_NAME_LENGTH * sizeof(uint16_t)) + 1);
-    if (list == NULL)
-    {
-        endutxent();
-        return 0;
-    }
-
-    uint16_t (*names)[STATION_NAME_LENGTH] = (void *)(list + users);
+    session_t *list = malloc(users * (sizeof *list + NAME_LENGTH * sizeof(uint16_t)) + 1);
+    uint16_t (*names)[NAME_LENGTH] = (void *)(list + users);
     setutxent();
-    while ((entry = getutxent()) != NULL && used < users)
+    while (list != NULL && used < users && (entry = getutxent()) != NULL)
     {
-        if (entry->ut_type != USER_PROCESS)
+        if (entry->ut_type == USER_PROCESS)
         {
-            continue;
+            char name[NAME_LENGTH];
+            int remote = entry->ut_host[0] != '\0' && entry->ut_host[0] != ':';
+            snprintf(name, sizeof name, remote ? "RDP-Tcp#%zu" : "Console", used);
+            for (size_t i = 0; (names[used][i] = (unsigned char)name[i]) != 0; i++)
+            {
+            }
+            list[used] = (session_t){ (uint32_t)used + 1, names[used], 0 };
+            used++;
         }
-
-        char name[STATION_NAME_LENGTH];
-        int remote = entry->ut_host[0] != '\0' && entry->ut_host[0] != ':';
-        snprintf(name, sizeof name, remote ? "RDP-Tcp#%zu" : "Console", used);
-        for (size_t i = 0; (names[used][i] = (unsigned char)name[i]) != 0; i++)
-        {
-        }
-
-        list[used].session_id = (uint32_t)used + 1;
-        list[used].win_station_name = names[used];
-        list[used].state = 0;
-        used++;
     }
     endutxent();
-
     *sessions = list;
     *count = (uint32_t)used;
-    return 1;
+    return list != NULL;
 }
 
 void WTSFreeMemory(void *memory)
