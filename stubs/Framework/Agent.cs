@@ -71,7 +71,7 @@ namespace Torritix.Client.Framework
             }
 
             public void Trace(string message) => Write("TRACE", message);
-            public void Trace(Exception exception, string message) => Write("TRACE", message + " " + exception);
+            public void Trace(Exception exception, string message) => Write("TRACE", $"{message} {exception}".TrimStart());
             public void Debug(string message) => Write("DEBUG", message);
             public void Info(string message) => Write("INFO", message);
             public void Warning(string message) => Write("WARN", message);
