@@ -108,6 +108,7 @@ namespace Startup.Tests
             // The backup is taken at start, so the second start backs up the cached URI.
             _host.Start().OnStopPlugin();
             _host.Receiver.Startups.Clear();
+            _host.Log.GetStringBuilder().Clear();
             File.WriteAllText(_host.CacheFile, new string('x', 4096));
             if (backup == "none")
             {
