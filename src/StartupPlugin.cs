@@ -292,8 +292,12 @@ namespace Torritix.Remediation.Agent.Plugin.Startup
         {
             _log.Info("Stopping...");
 
-            // In case the plugin is stopped whilst waiting on threads, signal them to exit
-            _tokenSource?.Cancel();
+            // In case the plugin is stopped whilst waiting on threads, signal them to exit. A second stop
+            // skips this, because the first one has already cancelled and disposed the source.
+            if (!_tokenSource.IsCancellationRequested)
+            {
+                _tokenSource.Cancel();
+            }
 
             // Drops all subscribers, so no later raise reaches components that were stopped.
             StartupComplete = null;

@@ -142,7 +142,9 @@ namespace Startup.Tests
         [Fact]
         public void AfterStopThePowerTriggerReachesNothing()
         {
-            _host.Start().OnStopPlugin();
+            var plugin = _host.Start();
+            plugin.OnStopPlugin();
+            plugin.OnStopPlugin();
             _host.Log.GetStringBuilder().Clear();
 
             PowerEventTrigger.Raise(NativeMethods.PBT_POWERSETTINGCHANGE, 0);
