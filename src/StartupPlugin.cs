@@ -403,16 +403,12 @@ namespace Torritix.Remediation.Agent.Plugin.Startup
         /// <param name="args">The event arguments for this event.</param>
         private void NotifyStartupComplete(StartupCompletedEventArgs args)
         {
-            StartupCompletedEventArgs enrichedArgs = args;
-
             var restProvider = new RemediationRestProvider(_agent,
                 _agent.CreateLogger("REST", _agent.GetType()));
 
             restProvider.BaseUri = new Uri(_remediationBaseUri);
 
-            // enrichedArgs refers to the same object as args, so subscribers receive the REST
-            // adapter.
-            enrichedArgs.RestAdapter = restProvider;
+            args.RestAdapter = restProvider;
             _log.Info("NotifyStartupComplete: Base uri is " + _remediationBaseUri);
             StartupComplete(this, args);
         }
