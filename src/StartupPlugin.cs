@@ -503,8 +503,7 @@ namespace Torritix.Remediation.Agent.Plugin.Startup
                         _log.Trace("PowerStateChangeCallback: A power setting change event has been received");
                         // For PBT_POWERSETTINGCHANGE, setting points to a POWERBROADCAST_SETTING
                         // owned by the caller. It is copied into a managed struct before use.
-                        var returnPowerSettings = Marshal.PtrToStructure(setting, typeof(POWERBROADCAST_SETTING));
-                        PowerStatusChange((POWERBROADCAST_SETTING)returnPowerSettings);
+                        PowerStatusChange(Marshal.PtrToStructure<POWERBROADCAST_SETTING>(setting));
                         break;
 
                     default:

@@ -51,10 +51,10 @@ namespace Torritix.Remediation.Agent.Common.Interop
 
             try
             {
-                var size = Marshal.SizeOf(typeof(WTS_SESSION_INFO));
+                var size = Marshal.SizeOf<WTS_SESSION_INFO>();
                 for (var index = 0; index < count; index++)
                 {
-                    var session = (WTS_SESSION_INFO)Marshal.PtrToStructure(sessions + index * size, typeof(WTS_SESSION_INFO));
+                    var session = Marshal.PtrToStructure<WTS_SESSION_INFO>(sessions + index * size);
                     if (session.State == WTSActive && session.WinStationName.StartsWith(RemoteWinStationPrefix, StringComparison.Ordinal))
                     {
                         return true;
