@@ -24,7 +24,7 @@ using System.Linq;
 
 namespace Torritix.Remediation.Agent.Plugin.Startup
 {
-    [SuppressMessage("Microsoft.MSInternal", "CA904:DeclareTypesInMicrosoftOrSystemNamespace", Justification = "DCF Required"), SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "Needs review"), SuppressMessage("Microsoft.Design", "CA1001:TypesThatOwnDisposableFieldsShouldBeDisposable", Justification = "Sonar6525_Plugin - Unable to implement the IDisposable here due to singleton pattern implementation"), Plugin("{2A8F20A0-E85C-4182-95D1-C3777661444A}", "Startup Plugin", Version = "1.0")]
+    [SuppressMessage("Microsoft.MSInternal", "CA904:DeclareTypesInMicrosoftOrSystemNamespace", Justification = "DCF Required"), SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "Needs review"), SuppressMessage("Microsoft.Design", "CA1001:TypesThatOwnDisposableFieldsShouldBeDisposable", Justification = "Sonar6525_Plugin - Unable to implement the IDisposable here due to singleton pattern implementation"), Plugin("{2A8F20A0-E85C-4182-95D1-C3777661444A}", PluginName, Version = PluginVersion)]
     [SuppressMessage("Microsoft.Naming", "CA1716:IdentifiersShouldNotMatchKeywords", MessageId = "Plugin")]
     public sealed partial class StartupPlugin : IAgentPlugin, IFrameworkPlugin
     {
