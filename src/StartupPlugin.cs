@@ -275,8 +275,7 @@ namespace Torritix.Remediation.Agent.Plugin.Startup
             ITableQueryWrapper<BaseUriDBO> baseUrisTable = _startupCacheDbMgr.Table<BaseUriDBO>();
             if (baseUrisTable != null)
             {
-                var cachedBaseUriList = baseUrisTable.ToList();
-                foreach (var cachedBaseUri in cachedBaseUriList)
+                foreach (var cachedBaseUri in baseUrisTable.ToList())
                 {
                     returnValue = cachedBaseUri.CachedBaseUri;
                 }
